@@ -696,7 +696,7 @@ namespace SimInst
 
 						if(oldDirElement==null)
 						{
-							site=Iis.GetSite(id);
+							site=Iis.GetSite(oldSiteElement.GetAttribute("Id"));
 							Iis.CreateDir(site,dirElement.GetAttribute("Name"),Path.Combine(element.GetAttribute("TargetDir"),dirElement.GetAttribute("Path")),dirElement.GetAttribute("DefaultDoc"));
 
 							oldSiteElement.AppendChild(OldDoc.ImportNode(dirElement,true));
