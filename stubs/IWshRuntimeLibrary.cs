@@ -14,15 +14,13 @@ namespace IWshRuntimeLibrary
 	{
 		public object CreateShortcut(string pathLink)
 		{
-			IWshShortcut shortcut = new IWshShortcut();
-			shortcut.FullName = pathLink;
-			return shortcut;
+			return new IWshShortcut(pathLink);
 		}
 	}
 
 	public class IWshShortcut
 	{
-		public string FullName;
+		private string fullName;
 		public string TargetPath;
 		public string Arguments;
 		public string WorkingDirectory;
@@ -31,9 +29,14 @@ namespace IWshRuntimeLibrary
 		public string IconLocation;
 		public string Hotkey;
 
+		internal IWshShortcut(string fullName)
+		{
+			this.fullName = fullName;
+		}
+
 		public void Save()
 		{
-			File.WriteAllLines(FullName, new string[] {
+			File.WriteAllLines(fullName, new string[] {
 				"TargetPath=" + TargetPath,
 				"Arguments=" + Arguments,
 				"WorkingDirectory=" + WorkingDirectory,

@@ -75,9 +75,13 @@ namespace Tests
 			}
 		}
 
+		/// <summary>
+		/// Waits for the button to show, then a second more, as a click on a window that has just
+		/// shown may be lost.
+		/// </summary>
 		public static void Click(string button)
 		{
-			Shell("timeout", "60", "xdotool", "search", "--sync", "--onlyvisible", "--name", "^" + button + "$", "mousemove", "--window", "%1", "5", "5", "click", "1");
+			Shell("timeout", "60", "xdotool", "search", "--sync", "--onlyvisible", "--name", "^" + button + "$", "sleep", "1", "mousemove", "--window", "%1", "5", "5", "click", "1");
 		}
 
 		public static object Query(string sql)
