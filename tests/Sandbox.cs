@@ -22,7 +22,7 @@ namespace Tests
 		public Sandbox()
 		{
 			Directory.CreateDirectory(Dir);
-			Shell("cp", "-r", Path.Combine(Bin, "Payload"), Dir);
+			Assert.Equal(0, Shell("cp", "-r", Path.Combine(Bin, "Payload"), Dir));
 		}
 
 		public string ProdDir
@@ -46,7 +46,7 @@ namespace Tests
 			foreach(string file in Directory.GetFiles(Bin, "*.dll"))
 				File.Copy(file, Path.Combine(package, Path.GetFileName(file)));
 			File.Copy(Path.Combine(Bin, "SimInst.exe"), Path.Combine(package, "SimInst.exe"));
-			Shell("cp", "-r", Path.Combine(Bin, "data", name) + "/.", package);
+			Assert.Equal(0, Shell("cp", "-r", Path.Combine(Bin, "data", name) + "/.", package));
 			return package;
 		}
 
@@ -77,11 +77,13 @@ namespace Tests
 
 		/// <summary>
 		/// Waits for the button to show, then a second more, as a click on a window that has just
-		/// shown may be lost.
+		/// shown may be lost. xdotool fails when a window goes away while it searches, so it is
+		/// asked again.
 		/// </summary>
 		public static void Click(string button)
 		{
-			Shell("timeout", "60", "xdotool", "search", "--sync", "--onlyvisible", "--name", "^" + button + "$", "sleep", "1", "mousemove", "--window", "%1", "5", "5", "click", "1");
+			for(int attempt = 1; Shell("timeout", "60", "xdotool", "search", "--sync", "--onlyvisible", "--name", "^" + button + "$", "sleep", "1", "mousemove", "--window", "%1", "5", "5", "click", "1") != 0; attempt++)
+				Assert.True(attempt < 3, "no button " + button);
 		}
 
 		public static object Query(string sql)
@@ -93,14 +95,14 @@ namespace Tests
 			}
 		}
 
-		private static void Shell(string file, params string[] args)
+		private static int Shell(string file, params string[] args)
 		{
 			ProcessStartInfo info = new ProcessStartInfo(file, string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")));
 			info.UseShellExecute = false;
 			using(Process process = Process.Start(info))
 			{
 				process.WaitForExit();
-				Assert.True(process.ExitCode == 0, file + " " + string.Join(" ", args) + " failed");
+				return process.ExitCode;
 			}
 		}
 

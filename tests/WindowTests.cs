@@ -25,7 +25,10 @@ namespace Tests
 
 		public void Dispose()
 		{
+			// Events are pumped once more so the window is gone before a later test looks for its
+			// buttons on the display.
 			form.Dispose();
+			Application.DoEvents();
 			FormMain.Instance = null;
 		}
 
