@@ -21,27 +21,23 @@ typedef struct {
 	int serviceType, currentState, controlsAccepted, win32ExitCode, serviceSpecificExitCode, checkPoint, waitHint;
 } ServiceStatus;
 
-static void state_path(char *buf, size_t size, const char *name)
+static const char *state_dir(void)
 {
 	const char *dir = getenv("SIMINST_STUBS");
-	if (dir == NULL || *dir == '\0')
-		dir = "/tmp/siminst-stubs";
-	snprintf(buf, size, "%s/services%s%s", dir, name ? "/" : "", name ? name : "");
+	return dir == NULL || *dir == '\0' ? "/tmp/siminst-stubs" : dir;
 }
 
 static Handle *new_handle(const char *name)
 {
 	Handle *h = calloc(1, sizeof(Handle));
-	state_path(h->path, sizeof(h->path), name);
+	snprintf(h->path, sizeof(h->path), "%s/services%s%s", state_dir(), name ? "/" : "", name ? name : "");
 	return h;
 }
 
 void *OpenSCManagerA(const char *machine, const char *database, int desiredAccess)
 {
 	Handle *h = new_handle(NULL);
-	char parent[4096];
-	snprintf(parent, sizeof(parent), "%.*s", (int)(strrchr(h->path, '/') - h->path), h->path);
-	mkdir(parent, 0755);
+	mkdir(state_dir(), 0755);
 	mkdir(h->path, 0755);
 	if (access(h->path, W_OK) != 0) {
 		free(h);
