@@ -213,7 +213,8 @@ namespace SimInst
 			{
 				// Components are matched to the earlier install by Guid; one missing from the
 				// earlier record is new, so it is installed and its element is copied into OldDoc,
-				// making the saved record list it for the next update.
+				// making the saved record list it for the next update. One already in the record is
+				// updated only if it was installed.
 				oldElement=OldDoc.SelectSingleNode("/SimInst/Component[@Guid=\""+element.GetAttribute("Guid")+"\"]") as XmlElement;
 
 				if(oldElement==null)
@@ -223,7 +224,7 @@ namespace SimInst
 
 					OldDoc.DocumentElement.AppendChild(OldDoc.ImportNode(element,true));
 				}
-				else
+				else if(bool.Parse(oldElement.GetAttribute("Install")))
 					UpdateComponent(element.GetAttribute("Guid"));
 			}
 

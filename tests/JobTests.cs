@@ -126,6 +126,7 @@ namespace Tests
 			Assert.Equal(2, saved.SelectNodes("//Site[@Name='SimShop Site']/Dir").Count);
 			Assert.Equal(3, saved.SelectNodes("//Sql").Count);
 			Assert.Equal(3, saved.SelectNodes("/SimInst/Component").Count);
+			Assert.False(Directory.Exists(InDir("SimShopSamples")));
 		}
 
 		[Fact]
