@@ -45,6 +45,7 @@ namespace SimInst
 					cmd.CommandType = CommandType.Text;
 					cmd.CommandText = sql;
 					cmd.ExecuteNonQuery();
+					conn.Dispose();
 				}
 				catch
 				{

@@ -12,12 +12,20 @@ namespace Tests
 	/// </summary>
 	public class DbTests
 	{
+		private const string Connections = "SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE USER = 'siminst'";
+
 		[Fact]
 		public void ExecSqlRunsAMySqlScript()
 		{
 			DB.ExecSql("MySql", "localhost", "siminst", false, "siminst", "siminst",
 				"DROP TABLE IF EXISTS DbTest; CREATE TABLE DbTest (Id INT); INSERT INTO DbTest VALUES (1), (2)");
 			Assert.Equal(2L, Sandbox.Query("SELECT COUNT(*) FROM DbTest"));
+
+			// Each connection is handed back, so the next script and Query use it again.
+			long open = (long)Sandbox.Query(Connections);
+			DB.ExecSql("MySql", "localhost", "siminst", false, "siminst", "siminst", "SELECT 1");
+			DB.ExecSql("MySql", "localhost", "siminst", false, "siminst", "siminst", "SELECT 1");
+			Assert.True((long)Sandbox.Query(Connections) <= open);
 		}
 
 		[Fact]
