@@ -40,6 +40,7 @@ namespace SimInst
 			vd.Properties["DefaultDoc"].Value = defaultDoc;
 			vd.Properties["AuthFlags"].Value = 5; // Anonymous, NTLM
 			vd.CommitChanges();
+			web.Dispose();
 
 			return vd;
 		}
@@ -81,6 +82,7 @@ namespace SimInst
 			{
 				site.Invoke("Delete", new object[] { "IIsWebVirtualDir", name } );
 				site.CommitChanges();
+				dir.Dispose();
 			}
 		}
 

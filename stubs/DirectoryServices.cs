@@ -11,7 +11,7 @@ using System.Xml;
 
 namespace System.DirectoryServices
 {
-	public class DirectoryEntry
+	public class DirectoryEntry : IDisposable
 	{
 		private const string Prefix = "IIS://localhost/";
 		internal string path;
@@ -49,6 +49,13 @@ namespace System.DirectoryServices
 			foreach(DictionaryEntry property in properties.values)
 				element.SetAttribute((string)property.Key, Convert.ToString(((PropertyValueCollection)property.Value).Value));
 			Save(doc);
+		}
+
+		/// <summary>
+		/// An entry holds no handle here, as each call opens and closes the metabase file.
+		/// </summary>
+		public void Dispose()
+		{
 		}
 
 		/// <summary>
