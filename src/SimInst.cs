@@ -465,6 +465,7 @@ namespace SimInst
 				process.EnableRaisingEvents=true;
 				process.Start();
 				process.WaitForExit();
+				process.Dispose();
 
 				Step();
 			}
@@ -486,6 +487,7 @@ namespace SimInst
 				process.EnableRaisingEvents=true;
 				process.Start();
 				process.WaitForExit();
+				process.Dispose();
 
 				Step();
 			}
@@ -511,6 +513,7 @@ namespace SimInst
 					process.EnableRaisingEvents=true;
 					process.Start();
 					process.WaitForExit();
+					process.Dispose();
 
 					XmlElement regComsElement=OldDoc.SelectSingleNode("/SimInst/Component[@Guid=\""+guid+"\"]/RegComs") as XmlElement;
 
@@ -769,6 +772,7 @@ namespace SimInst
 			regKey.SetValue("NoModify",1);
 			regKey.SetValue("NoRepair",1);
 			regKey.SetValue("UninstallString",Path.Combine(ProdDir,"SimInst.exe")+" uninstall");
+			regKey.Close();
 		}
 
 		public static void DeleteAddRemove()
