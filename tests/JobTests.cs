@@ -6,8 +6,8 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Jobs 3 to 7: SimInst.exe run as a user runs it, from a sandbox, on the sample package and
-	/// on tests/data/update, a later version of it.
+	/// The window's install and the command-line jobs: SimInst.exe run as a user runs it, from a
+	/// sandbox, on the sample package and on tests/data/update, a later version of it.
 	/// </summary>
 	public class JobTests : System.IDisposable
 	{

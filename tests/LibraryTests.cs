@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Job 8: DB.ExecSql on MariaDB.
+	/// DB.ExecSql on MariaDB.
 	/// </summary>
 	public class DbTests
 	{
@@ -44,7 +44,7 @@ namespace Tests
 	}
 
 	/// <summary>
-	/// Job 8: Iis and SC on a fresh state folder of the stand-ins.
+	/// Iis and SC on a fresh state folder of the stand-ins.
 	/// </summary>
 	public class HostTests : IDisposable
 	{

@@ -9,7 +9,8 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Jobs 1 and 2: the window on the sample SimInst.xml, which the build puts beside the runner.
+	/// Opening the window and editing on its tabs, on the sample SimInst.xml, which the build puts
+	/// beside the runner.
 	/// </summary>
 	public class WindowTests : IDisposable
 	{
