@@ -268,16 +268,16 @@ namespace SimInst
 
 				// Shortcuts
 				tbSummary.AppendText("Create Shortcuts: " + Environment.NewLine);
-				foreach(System.Xml.XmlElement shorcut in comp.SelectNodes("./Shortcuts/Shortcut"))
+				foreach(System.Xml.XmlElement shortcut in comp.SelectNodes("./Shortcuts/Shortcut"))
 				{
-					tbSummary.AppendText(string.Format("\t{0}", shorcut.GetAttribute("Name")) + Environment.NewLine);
+					tbSummary.AppendText(string.Format("\t{0}", shortcut.GetAttribute("Name")) + Environment.NewLine);
 				}
 
 				// RegCom
 				tbSummary.AppendText("Register COM: " + Environment.NewLine);
-				foreach(System.Xml.XmlElement shorcut in comp.SelectNodes("./RegComs/RegCom"))
+				foreach(System.Xml.XmlElement regCom in comp.SelectNodes("./RegComs/RegCom"))
 				{
-					tbSummary.AppendText(string.Format("\t{0}", shorcut.GetAttribute("Name")) + Environment.NewLine);
+					tbSummary.AppendText(string.Format("\t{0}", regCom.GetAttribute("Name")) + Environment.NewLine);
 				}
 
 				// Service
@@ -302,9 +302,9 @@ namespace SimInst
 
 				// Sql
 				tbSummary.AppendText("Execute SQL Scripts: " + Environment.NewLine);
-				foreach(System.Xml.XmlElement shorcut in comp.SelectNodes("./Sqls/Sql"))
+				foreach(System.Xml.XmlElement sql in comp.SelectNodes("./Sqls/Sql"))
 				{
-					tbSummary.AppendText(string.Format("\t{0}", shorcut.GetAttribute("Name")) + Environment.NewLine);
+					tbSummary.AppendText(string.Format("\t{0}", sql.GetAttribute("Name")) + Environment.NewLine);
 				}
 			}
 		}
@@ -379,7 +379,7 @@ namespace SimInst
 					{
 						// Built only to test path syntax. An empty or malformed path throws, but
 						// nothing on disk is checked or created.
-						DirectoryInfo i = new DirectoryInfo(p.tbPath.Text.Trim());
+						new DirectoryInfo(p.tbPath.Text.Trim());
 					}
 					catch
 					{
