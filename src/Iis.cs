@@ -95,7 +95,7 @@ namespace SimInst
 			{
 				try
 				{
-					if(!DirectoryEntry.Exists("IIS://localhost/W3SVC/" + id))
+					if(!DirectoryEntry.Exists(RootPath + "/" + id))
 					{
 						break;
 					}
